@@ -903,7 +903,6 @@ namespace RTL_2
                 // case so that text which is already shaped is normalised again rather than passed
                 // through.
                 case "آ":
-                case "آ":
                 case "ﺁ":
                     return CheckChar(chars, ref i, "0xFE81", "0xFE81", "0xFE82", "0xFE82");
 
