@@ -427,8 +427,8 @@ namespace RTL_2
         }
 
         /// <summary>
-        /// Despite its name, this returns IsHebrew for the first significant character. It returns
-        /// true when there is none.
+        /// Returns true when the first significant character is Arabic-script, RTL and not Hebrew.
+        /// It returns true when there is none.
         /// </summary>
         private static bool IsArab(string str)
         {
@@ -436,7 +436,7 @@ namespace RTL_2
             {
                 char c = str[i];
                 if (!Common.IsPunctuationMarks(c) && !char.IsWhiteSpace(c) && !Common.IsAnyDigit(c))
-                    return Common.IsHebrew(str[i]);
+                    return Common.IsAnyRTL(c) && !Common.IsHebrew(c);
             }
 
             return true;
@@ -578,8 +578,9 @@ namespace RTL_2
                 if (currSegment.State.IsWhiteSpace)
                 {
                     // A space between two runs joins the RTL side, so it lands on the correct edge
-                    // after the run is reversed.
-                    if (lastSegmentState == "RTL" ||
+                    // after the run is reversed. With an LTR base, a space that an LTR word
+                    // follows stays after the RTL run.
+                    if ((lastSegmentState == "RTL" && (nextSegmentIsRTL || !ForceRTL)) ||
                         (lastSegmentState == "LTR" && nextSegmentIsRTL && !ForceRTL))
                     {
                         if (MConvertDirection == ConvertDirection.Backward)
@@ -623,7 +624,7 @@ namespace RTL_2
                 {
                     if (lastSegmentState == "RTL")
                     {
-                        if (MConvertDirection == ConvertDirection.Backward)
+                        if (ForceRTL || MConvertDirection == ConvertDirection.Backward)
                             output.AddRange(tmpSegment);
                         else
                             output.InsertRange(0, tmpSegment);
@@ -667,9 +668,7 @@ namespace RTL_2
                 string currChar = input[i].ToString();
                 var nextChar = i + 1 >= input.Length;
                 var nextCharIsLTR = !nextChar && Common.IsAnyLTR(input[i + 1]);
-                // With i - 1 <= 0 the check is skipped, so index 0 is never consulted as a left
-                // neighbour.
-                var prevCharIsLTR = (i - 1 <= 0) == false && Common.IsAnyLTR(input[i - 1]);
+                var prevCharIsLTR = i - 1 >= 0 && Common.IsAnyLTR(input[i - 1]);
 
                 if ("«»],</>`~!@#$%^&*()_+.÷×=:-\\|[!}{?،﴾﴿\u06DD۞؟.;'\"؛ـ٬٫؍٪؞٭۩؎؏ﷻﷺ".Contains(currChar))
                 {

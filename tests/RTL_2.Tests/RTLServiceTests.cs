@@ -46,6 +46,29 @@ namespace RTL_2.Tests
         }
 
         [Theory]
+        [InlineData("﴿بسم﴾", "\uFD3E\uFEE2\uFEB4\uFE91\uFD3F")]
+        [InlineData("﴿שלום﴾", "\uFD3Fםולש\uFD3E")]
+        public void Convert_SwapsOrnateParenthesesOnlyOutsideArabic(string input, string expected)
+        {
+            Assert.Equal(expected, RTLService.Convert(input));
+        }
+
+        [Fact]
+        public void Convert_KeepsASignBetweenLTRCharactersFromIndexZero()
+        {
+            Assert.Equal("\uFEE5\uFE8E\uFEE3\uFEEE\uFE97 1.5", RTLService.Convert("1.5 تومان"));
+        }
+
+        [Theory]
+        [InlineData("hello سلام world", "hello " + Salam + " world")]
+        [InlineData("hello سلام دنیا world", "hello " + Donya + " " + Salam + " world")]
+        [InlineData("سلام hello دنیا", Donya + " hello " + Salam)]
+        public void Convert_PlacesRTLRunsBetweenLTRWords(string input, string expected)
+        {
+            Assert.Equal(expected, RTLService.Convert(input));
+        }
+
+        [Theory]
         [InlineData("456", NumberFormat.Farsi, "۴۵۶")]
         [InlineData("456", NumberFormat.Arabic, "٤٥٦")]
         [InlineData("۴۵۶", NumberFormat.English, "456")]
