@@ -23,9 +23,14 @@ namespace RTL_2
         /// </summary>
         public static bool IsAnyDigit(char c)
         {
-            return (c >= '0' && c <= '9')
+            return IsWesternDigit(c)
                    || (c >= '\u0660' && c <= '\u0669')
                    || (c >= '\u06F0' && c <= '\u06F9');
+        }
+
+        private static bool IsWesternDigit(char c)
+        {
+            return c >= '0' && c <= '9';
         }
 
         public static bool IsHebrew(char c)
@@ -117,15 +122,15 @@ namespace RTL_2
         public static PhraseState GenerateTextState(string text)
         {
             bool notEmpty = text.Length > 0;
+            bool hasRTLCharacter = text.Any(IsAnyRTL);
             return new PhraseState()
             {
-                HasRTLCharacter = text.Any(IsAnyRTL),
+                HasRTLCharacter = hasRTLCharacter,
                 IsWhiteSpace = notEmpty && text.All(char.IsWhiteSpace),
                 IsPunctuation = notEmpty && text.All(IsPunctuationMarks),
-                IsLTRNumber = notEmpty && text.All(c => c >= '0' && c <= '9'),
-                IsEngMath = text.Any(c => c >= '0' && c <= '9')
-                            && text.All(c => (c >= '0' && c <= '9') || IsPunctuationMarks(c)),
-                IsLTRTextOnly = text.Any(c => char.IsLetter(c) && IsAnyLTR(c)) && !text.Any(IsAnyRTL)
+                IsLTRNumber = notEmpty && text.All(IsWesternDigit),
+                IsEngMath = text.Any(IsWesternDigit) && text.All(c => IsWesternDigit(c) || IsPunctuationMarks(c)),
+                IsLTRTextOnly = !hasRTLCharacter && text.Any(c => char.IsLetter(c) && IsAnyLTR(c))
             };
         }
 
