@@ -39,16 +39,11 @@ namespace RTL_2.Tests
             Assert.Equal(expected, RTLService.Convert(input));
         }
 
-        [Fact]
-        public void Convert_MirrorsBracketsInAnRTLLine()
-        {
-            Assert.Equal("(" + Salam + ")", RTLService.Convert("(سلام)"));
-        }
-
         [Theory]
+        [InlineData("(سلام)", "(" + Salam + ")")]
         [InlineData("﴿بسم﴾", "\uFD3E\uFEE2\uFEB4\uFE91\uFD3F")]
         [InlineData("﴿שלום﴾", "\uFD3Fםולש\uFD3E")]
-        public void Convert_SwapsOrnateParenthesesOnlyOutsideArabic(string input, string expected)
+        public void Convert_MirrorsBracketsAndOrnateParenthesesOnlyOutsideArabic(string input, string expected)
         {
             Assert.Equal(expected, RTLService.Convert(input));
         }
