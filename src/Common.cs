@@ -11,7 +11,7 @@ namespace RTL_2
         /// The letters that the letter after them cannot join: the alef forms, hamza, waw, teh
         /// marbuta and the dal and reh families.
         /// </summary>
-        private const string RightJoiningLetters = "ءآأإاٲٳﺁﺃﺇﺍؤةدډذرړزژوۆ";
+        private const string RightJoiningLetters = "ءآأإاٲٳﺁﺃﺇﺍؤةدډذرړزژوۆۉ";
 
         public static bool IsPunctuationMarks(char c)
         {

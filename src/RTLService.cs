@@ -136,8 +136,8 @@ namespace RTL_2
                 string output = wordWrapedInput.ToString();
                 // AppendLine adds a trailing newline after the last line. It is removed unless the
                 // input itself ended with "\n".
-                if (!input.EndsWith("\n") && output.EndsWith("\n"))
-                    output = output.Substring(0, output.Length - 1);
+                if (!input.EndsWith("\n") && output.EndsWith(Environment.NewLine))
+                    output = output.Substring(0, output.Length - Environment.NewLine.Length);
 
                 return output;
             }
@@ -1116,8 +1116,7 @@ namespace RTL_2
                 case "ﯙ":
                     return CheckChar(chars, ref i, "0xFBD9", "0xFBD9", "0xFBDA", "0xFBDA");
 
-                // This label is also two characters long and can never match a single char.
-                case "ۉ\u200E":
+                case "ۉ":
                 case "ﯢ":
                     return CheckChar(chars, ref i, "0xFBE2", "0xFBE2", "0xFBE3", "0xFBE3");
 
