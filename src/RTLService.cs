@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Globalization;
-using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -719,7 +718,7 @@ namespace RTL_2
 
             brokenSentectes.Add(new Segment()
             {
-                Content = currChar.ToString(),
+                Content = currChar,
                 Type = Segment.SegmentType.Delimiter,
                 State = null
             });
@@ -836,7 +835,6 @@ namespace RTL_2
             if (currChar == ' ')
             {
                 PreviousChar = CompleteState = "";
-                CompleteState = "";
                 return " ";
             }
 
