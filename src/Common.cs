@@ -72,44 +72,44 @@ namespace RTL_2
         }
 
         /// <summary>
-        /// In a word reversed to visual order, temp is an alef form and curr the lam before it.
+        /// In a word reversed to visual order, current is an alef form and next the lam before it.
         /// Gives the lam-alef ligature as a "0x" string, final when the letter before the lam
         /// joins it, else isolated.
         /// </summary>
         public static bool IsLamAlef(
-            char temp,
-            char curr,
+            char current,
             char next,
-            char after1,
-            bool charNextIsRTLNotSeparated,
+            char next2,
+            char next3,
+            bool next2IsRTLNotSeparated,
             out string replacingChar)
         {
             replacingChar = "";
-            if (curr != '\u0644')
+            if (next != '\u0644')
                 return false;
 
-            switch (temp)
+            switch (current)
             {
                 case '\u0622':
                 case '\uFE81':
-                    replacingChar = charNextIsRTLNotSeparated ? "0xFEF6" : "0xFEF5";
+                    replacingChar = next2IsRTLNotSeparated ? "0xFEF6" : "0xFEF5";
                     break;
 
                 case '\u0623':
                 case '\u0672':
                 case '\uFE83':
-                    replacingChar = charNextIsRTLNotSeparated ? "0xFEF8" : "0xFEF7";
+                    replacingChar = next2IsRTLNotSeparated ? "0xFEF8" : "0xFEF7";
                     break;
 
                 case '\u0625':
                 case '\u0673':
                 case '\uFE87':
-                    replacingChar = charNextIsRTLNotSeparated ? "0xFEFA" : "0xFEF9";
+                    replacingChar = next2IsRTLNotSeparated ? "0xFEFA" : "0xFEF9";
                     break;
 
                 case '\u0627':
                 case '\uFE8D':
-                    replacingChar = charNextIsRTLNotSeparated ? "0xFEFC" : "0xFEFB";
+                    replacingChar = next2IsRTLNotSeparated ? "0xFEFC" : "0xFEFB";
                     break;
 
                 default:

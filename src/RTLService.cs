@@ -9,8 +9,8 @@ namespace RTL_2
 {
     public static class RTLService
     {
-        private static string PreviousChar = "";
-        private static string CompleteState = "";
+        private static string PreviousForm = "";
+        private static string FormBeforePrevious = "";
 
         private static NumberFormat NumberFormat = NumberFormat.Context;
         public static bool ForceRTL = true;
@@ -734,8 +734,8 @@ namespace RTL_2
         /// </summary>
         private static string FixSentence(Segment segment)
         {
-            PreviousChar = "";
-            CompleteState = "";
+            PreviousForm = "";
+            FormBeforePrevious = "";
 
             if (segment == null || segment.Content == null || segment.Content.Length == 0)
                 return "";
@@ -834,7 +834,7 @@ namespace RTL_2
             // A space resets both join-state fields, so letters never join across words.
             if (currChar == ' ')
             {
-                PreviousChar = CompleteState = "";
+                PreviousForm = FormBeforePrevious = "";
                 return " ";
             }
 
@@ -1319,66 +1319,51 @@ namespace RTL_2
         }
 
         /// <summary>
-        /// Picks one of four glyph forms for the letter at i from its neighbours: beforeLand when
-        /// it stands alone, start after a joining letter with nothing joinable following, after
-        /// when joined on both sides, before when only the following letter joins. Each argument is
-        /// a "0x" hex string or a literal character, as ConvertFromHex accepts.
+        /// Picks one of four glyph forms for the letter at i from its neighbours prev2, prev (before
+        /// i) and next, next2, next3 (after i): isolatedForm when it stands alone, initialForm after
+        /// a joining letter with nothing joinable following, medialForm when joined on both sides,
+        /// finalForm when only the following letter joins. Each form is a "0x" hex string or a
+        /// literal character, as ConvertFromHex accepts.
         /// </summary>
         private static string CheckChar(
             ArrayList chars,
             ref int i,
-            string beforeLand,
-            string start,
-            string after,
-            string before)
+            string isolatedForm,
+            string initialForm,
+            string medialForm,
+            string finalForm)
         {
-            char curr = '\0';
-            char prev = '\0';
             char next = '\0';
-            char after1 = '\0';
+            char prev = '\0';
+            char next2 = '\0';
+            char next3 = '\0';
             char prev2 = '\0';
 
             // The element is already a zeroed ligature slot. Returning "" makes the caller skip it
             // without appending and without advancing, so the caller removes nothing and relies on
             // the next CheckChar to move i.
-            char temp = (char)chars[i];
-            if (temp == '\0')
+            char current = (char)chars[i];
+            if (current == '\0')
                 return "";
 
             if (i - 1 >= 0 && chars[i - 1] != null && (char)chars[i - 1] != '\0')
                 prev = (char)chars[i - 1];
 
-            // In this method "curr" is the character after the one being shaped and "next" is two
-            // ahead. The naming is shifted by one from the usual sense, so read the switches below
-            // with that in mind.
             if (i + 1 <= chars.Count - 1 && chars[i + 1] != null && (char)chars[i + 1] != '\0')
-                curr = (char)chars[i + 1];
+                next = (char)chars[i + 1];
 
-            // next and after1 are only read when every nearer neighbour exists, so a gap of '\0'
+            // next2 and next3 are only read when every nearer neighbour exists, so a gap of '\0'
             // cuts off the whole lookahead from that point on.
-            if (i + 2 <= chars.Count - 1 && (char)chars[i + 2] != '\0' && curr != '\0' && chars[i + 2] != null)
-                next = (char)chars[i + 2];
+            if (i + 2 <= chars.Count - 1 && (char)chars[i + 2] != '\0' && next != '\0' && chars[i + 2] != null)
+                next2 = (char)chars[i + 2];
 
             if (i + 3 <= chars.Count - 1 && (char)chars[i + 3] != '\0' &&
-                curr != '\0' && next != '\0' &&
+                next != '\0' && next2 != '\0' &&
                 chars[i + 3] != null)
-                after1 = (char)chars[i + 3];
+                next3 = (char)chars[i + 3];
 
             if (i - 2 >= 0 && (char)chars[i - 2] != '\0' && prev != '\0' && chars[i - 2] != null)
                 prev2 = (char)chars[i - 2];
-
-            bool currValid;
-            switch (curr)
-            {
-                case '\0':
-                case ' ':
-                    currValid = false;
-                    break;
-
-                default:
-                    currValid = !Common.IsPunctuationMarks(curr);
-                    break;
-            }
 
             bool nextValid;
             switch (next)
@@ -1393,16 +1378,29 @@ namespace RTL_2
                     break;
             }
 
-            bool after1Valid;
-            switch (after1)
+            bool next2Valid;
+            switch (next2)
             {
                 case '\0':
                 case ' ':
-                    after1Valid = false;
+                    next2Valid = false;
                     break;
 
                 default:
-                    after1Valid = !Common.IsPunctuationMarks(after1);
+                    next2Valid = !Common.IsPunctuationMarks(next2);
+                    break;
+            }
+
+            bool next3Valid;
+            switch (next3)
+            {
+                case '\0':
+                case ' ':
+                    next3Valid = false;
+                    break;
+
+                default:
+                    next3Valid = !Common.IsPunctuationMarks(next3);
                     break;
             }
 
@@ -1432,31 +1430,31 @@ namespace RTL_2
                     break;
             }
 
-            bool charIsNotRTLSeparated = !Common.IsRTLSeparatedChar(temp);
+            bool charIsNotRTLSeparated = !Common.IsRTLSeparatedChar(current);
 
             // A vowel mark right after the letter is looked through: the letter joins forward when
             // the character past the mark is a joining letter.
-            bool charAfterIsRTLNotSeparated =
-                (currValid && !Common.IsRTLSeparatedChar(curr)) ||
-                (currValid && Common.IsRTLVowel(curr) && nextValid && !Common.IsRTLSeparatedChar(next));
-
-            bool charNextIsRTLNotSeparated =
+            bool nextIsRTLNotSeparated =
                 (nextValid && !Common.IsRTLSeparatedChar(next)) ||
-                (nextValid && Common.IsRTLVowel(next) && after1Valid && !Common.IsRTLSeparatedChar(after1));
+                (nextValid && Common.IsRTLVowel(next) && next2Valid && !Common.IsRTLSeparatedChar(next2));
+
+            bool next2IsRTLNotSeparated =
+                (next2Valid && !Common.IsRTLSeparatedChar(next2)) ||
+                (next2Valid && Common.IsRTLVowel(next2) && next3Valid && !Common.IsRTLSeparatedChar(next3));
 
             // Joining to the left depends on the form the previous letter got, kept in
-            // PreviousChar. CompleteState holds the form from one step earlier, so a vowel mark
+            // PreviousForm. FormBeforePrevious holds the form from one step earlier, so a vowel mark
             // between two letters does not break the join.
             bool charBeforeHasCompletedSegment =
-                prevValid && (PreviousChar == "end" || PreviousChar == "middle") ||
-                prevValid && prev2Valid && Common.IsRTLVowel(prev) && (CompleteState == "end" ||
-                                                                       CompleteState == "middle");
+                prevValid && (PreviousForm == "end" || PreviousForm == "middle") ||
+                prevValid && prev2Valid && Common.IsRTLVowel(prev) && (FormBeforePrevious == "end" ||
+                                                                       FormBeforePrevious == "middle");
 
             string replacingChar;
             // A lam followed by an alef is merged into one ligature. Both slots are zeroed first
             // so the pair is never shaped twice, then both get the ligature glyph, and i is
             // advanced past the second slot.
-            if (Common.IsLamAlef(temp, curr, next, after1, charNextIsRTLNotSeparated, out replacingChar))
+            if (Common.IsLamAlef(current, next, next2, next3, next2IsRTLNotSeparated, out replacingChar))
             {
                 // Zeroing before the length check means that when the ligature string is empty,
                 // both slots stay '\0' and later CheckChar calls treat them as absent neighbours.
@@ -1467,8 +1465,8 @@ namespace RTL_2
                 {
                     chars[i + 1] = ConvertFromHex(replacingChar)[0];
                     chars[i] = ConvertFromHex(replacingChar)[0];
-                    CompleteState = PreviousChar;
-                    PreviousChar = "end";
+                    FormBeforePrevious = PreviousForm;
+                    PreviousForm = "end";
                 }
 
                 // Skipping i + 1 here together with the caller's own increment moves past both
@@ -1482,30 +1480,30 @@ namespace RTL_2
             // open toward it.
             if (prevValid)
             {
-                if (!currValid || (!charAfterIsRTLNotSeparated && charBeforeHasCompletedSegment))
+                if (!nextValid || (!nextIsRTLNotSeparated && charBeforeHasCompletedSegment))
                 {
-                    CompleteState = PreviousChar;
-                    PreviousChar = "begin";
-                    return start;
+                    FormBeforePrevious = PreviousForm;
+                    PreviousForm = "begin";
+                    return initialForm;
                 }
             }
 
-            if (charIsNotRTLSeparated && charAfterIsRTLNotSeparated && charBeforeHasCompletedSegment)
+            if (charIsNotRTLSeparated && nextIsRTLNotSeparated && charBeforeHasCompletedSegment)
             {
-                CompleteState = PreviousChar;
-                PreviousChar = "middle";
-                return after;
+                FormBeforePrevious = PreviousForm;
+                PreviousForm = "middle";
+                return medialForm;
             }
 
-            if (charAfterIsRTLNotSeparated)
+            if (nextIsRTLNotSeparated)
             {
-                CompleteState = PreviousChar;
-                PreviousChar = "end";
-                return before;
+                FormBeforePrevious = PreviousForm;
+                PreviousForm = "end";
+                return finalForm;
             }
 
             // This is reached only when neither side joins.
-            return beforeLand;
+            return isolatedForm;
         }
 
         #endregion
