@@ -37,7 +37,7 @@ namespace RTL_2
                 // ForceRTL is true when the first character that is not punctuation, space or
                 // digit is not RTL, or when there is no such character. The name reads opposite to
                 // that value.
-                ForceRTL = IsRTL(input);
+                ForceRTL = IsLTRBase(input);
                 IsArabic = IsArab(input);
 
                 List<Segment> segments = CreateSegments(input);
@@ -101,12 +101,12 @@ namespace RTL_2
                 }
 
                 NumberFormat = numberFormat;
-                string[] splitedInput = SplitByLines(input);
-                StringBuilder wordWrapedInput = new StringBuilder();
+                string[] inputLines = SplitByLines(input);
+                StringBuilder wordWrappedOutput = new StringBuilder();
 
-                for (int i = 0; i < splitedInput.Length; i++)
+                for (int i = 0; i < inputLines.Length; i++)
                 {
-                    string currInput = Convert(splitedInput[i], numberFormat, convertDirection);
+                    string currInput = Convert(inputLines[i], numberFormat, convertDirection);
 
                     // Words are reversed before measuring, so that the words coming first in
                     // reading order fill the first wrapped line.
@@ -128,11 +128,11 @@ namespace RTL_2
                     foreach (string line in fixedWordWrappedInput)
                     {
                         string reversedNewLine = ReverseString(line);
-                        wordWrapedInput.AppendLine(reversedNewLine);
+                        wordWrappedOutput.AppendLine(reversedNewLine);
                     }
                 }
 
-                string output = wordWrapedInput.ToString();
+                string output = wordWrappedOutput.ToString();
                 // AppendLine adds a trailing newline after the last line. It is removed unless the
                 // input itself ended with "\n".
                 if (!input.EndsWith("\n") && output.EndsWith(Environment.NewLine))
@@ -352,7 +352,7 @@ namespace RTL_2
             // wordWrap is switched on only for measuring and then turned back off, because the
             // style object is reused for every line.
             style.wordWrap = true;
-            List<int> intList = new List<int>();
+            List<int> lineStarts = new List<int>();
             GUIContent content = new GUIContent(text);
             float lineY = style.GetCursorPixelPosition(rect, content, 0).y;
 
@@ -362,24 +362,24 @@ namespace RTL_2
                 if (currY > lineY)
                 {
                     lineY = currY;
-                    intList.Add(index);
+                    lineStarts.Add(index);
                 }
             }
 
             style.wordWrap = false;
-            if (intList.Count == 0)
+            if (lineStarts.Count == 0)
                 return new string[1] { text };
 
-            string[] stringArray = new string[intList.Count + 1];
-            stringArray[0] = text.Substring(0, intList[0]).Replace("\n", "");
-            for (int index = 0; index < intList.Count; ++index)
+            string[] lines = new string[lineStarts.Count + 1];
+            lines[0] = text.Substring(0, lineStarts[0]).Replace("\n", "");
+            for (int index = 0; index < lineStarts.Count; ++index)
             {
-                stringArray[index + 1] = index >= intList.Count - 1
-                    ? text.Substring(intList[index]).Replace("\n", "")
-                    : text.Substring(intList[index], intList[index + 1] - intList[index]).Replace("\n", "");
+                lines[index + 1] = index >= lineStarts.Count - 1
+                    ? text.Substring(lineStarts[index]).Replace("\n", "")
+                    : text.Substring(lineStarts[index], lineStarts[index + 1] - lineStarts[index]).Replace("\n", "");
             }
 
-            return stringArray;
+            return lines;
         }
 
         private static string[] SplitByLines(string input)
@@ -413,7 +413,7 @@ namespace RTL_2
 
         #region Check
 
-        private static bool IsRTL(string str)
+        private static bool IsLTRBase(string str)
         {
             for (int i = 0; i < str.Length; i++)
             {
@@ -443,7 +443,7 @@ namespace RTL_2
 
         #endregion
 
-        #region RTL Css
+        #region Sentence Words
 
         private static List<Segment> GetSentenceWords(string content)
         {
@@ -536,7 +536,7 @@ namespace RTL_2
             return segments;
         }
 
-        #region Fix Sentece (Fix Order Sentence Words)
+        #region Fix Sentence (Fix Order Sentence Words)
 
         /// <summary>
         /// Groups consecutive RTL and LTR words into runs. Each RTL run is built in reverse, and
@@ -665,8 +665,8 @@ namespace RTL_2
             for (int i = 0; i < input.Length; i++)
             {
                 string currChar = input[i].ToString();
-                var nextChar = i + 1 >= input.Length;
-                var nextCharIsLTR = !nextChar && Common.IsAnyLTR(input[i + 1]);
+                var isLastChar = i + 1 >= input.Length;
+                var nextCharIsLTR = !isLastChar && Common.IsAnyLTR(input[i + 1]);
                 var prevCharIsLTR = i - 1 >= 0 && Common.IsAnyLTR(input[i - 1]);
 
                 if ("«»],</>`~!@#$%^&*()_+.÷×=:-\\|[!}{?،﴾﴿\u06DD۞؟.;'\"؛ـ٬٫؍٪؞٭۩؎؏ﷻﷺ".Contains(currChar))
@@ -689,10 +689,10 @@ namespace RTL_2
             return brokenSentences;
         }
 
-        private static void AddSentenceToList(List<Segment> brokenSentectes, string sentence)
+        private static void AddSentenceToList(List<Segment> brokenSentences, string sentence)
         {
             PhraseState state = Common.GenerateTextState(sentence);
-            brokenSentectes.Add(new Segment()
+            brokenSentences.Add(new Segment()
             {
                 State = state,
                 Type = Segment.SegmentType.Sentence,
@@ -700,10 +700,10 @@ namespace RTL_2
             });
         }
 
-        private static void AddWhiteSpaceToList(List<Segment> brokenSentectes, string spaces)
+        private static void AddWhiteSpaceToList(List<Segment> brokenSentences, string spaces)
         {
             PhraseState state = Common.GenerateTextState(spaces);
-            brokenSentectes.Add(new Segment()
+            brokenSentences.Add(new Segment()
             {
                 State = state,
                 Type = Segment.SegmentType.Space,
@@ -711,12 +711,12 @@ namespace RTL_2
             });
         }
 
-        private static void AddSeparatorToList(List<Segment> brokenSentectes, string currChar)
+        private static void AddSeparatorToList(List<Segment> brokenSentences, string currChar)
         {
             if (currChar == null || currChar.Length <= 0)
                 return;
 
-            brokenSentectes.Add(new Segment()
+            brokenSentences.Add(new Segment()
             {
                 Content = currChar,
                 Type = Segment.SegmentType.Delimiter,
@@ -764,13 +764,13 @@ namespace RTL_2
                     continue;
                 }
 
-                bool isNumberValidInDirection = currWord.HasAnyRTLCharOrNumber(NumberFormat);
+                bool hasRTLCharOrNumber = currWord.HasAnyRTLCharOrNumber(NumberFormat);
                 ArrayList charsArrayList = new ArrayList(currWord.Content.ToCharArray());
-                StringBuilder wordInProperLanguage = new StringBuilder();
+                StringBuilder shapedWord = new StringBuilder();
                 int charIndex = 0;
                 // Words with RTL letters are reversed to visual order before shaping, so
                 // CheckChar's "previous" neighbour is the visual left one.
-                if (isNumberValidInDirection && currWord.State.HasRTLCharacter)
+                if (hasRTLCharOrNumber && currWord.State.HasRTLCharacter)
                     charsArrayList.Reverse();
 
                 // charIndex only advances on a non-empty result. A null slot removed in FixChar,
@@ -780,12 +780,12 @@ namespace RTL_2
                     string fixedChar = FixChar(ref charsArrayList, ref charIndex);
                     if (fixedChar != "")
                     {
-                        wordInProperLanguage.Append(ConvertFromHex(fixedChar));
+                        shapedWord.Append(ConvertFromHex(fixedChar));
                         charIndex++;
                     }
                 }
 
-                string currFixedWord = wordInProperLanguage.ToString();
+                string currFixedWord = shapedWord.ToString();
                 // These are the visual-order shaped sequences for the word that has its own
                 // ligature. Any of them is replaced by the single glyph U+FDF2.
                 if (currFixedWord == "ﺔﻠﻟا" ||

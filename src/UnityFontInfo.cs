@@ -3,7 +3,7 @@ using UnityEngine;
 namespace RTL_2
 {
     /// <summary>
-    /// Mutable holder; all properties settable, none validated or defaulted beyond type defaults.
+    /// The font, size and style that ConvertWordWrap measures text with.
     /// </summary>
     public class UnityFontInfo
     {
